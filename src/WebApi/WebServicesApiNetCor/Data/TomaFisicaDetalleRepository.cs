@@ -1,0 +1,79 @@
+using Dapper;
+using log4net;
+
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Threading.Tasks;
+using WebServicesApiNetCor.Models;
+using WebServicesApiNetCor.Util;
+using static WebServicesApiNetCor.Startup;
+
+namespace WebServicesApiNetCor.Data
+{
+    public class TomaFisicaDetalleRepository
+    {
+        private string connectionString;
+
+        public TomaFisicaDetalleRepository()
+        {
+            connectionString = WebServicesApiNetCor.Util.Modulo.connectionString;
+        }
+
+        public IDbConnection Connection
+        {
+            get
+            {
+
+                return new SqlConnection(connectionString);
+            }
+        }
+
+        public async Task<IEnumerable<WebServicesApiNetCor.Models.TomaFisicaDet>> Get(int numeroPagina)
+        {
+            using (IDbConnection dbConnection = Connection)
+            {
+
+                ILog log = LogManager.GetLogger(Startup.repository.Name, typeof(Startup));
+                try
+                {
+
+                    string selectQuery = String.Format("EXECUTE  [dbo].[ApiBuscarTomaFisicaDetalle] '{0}'", numeroPagina);
+
+                    dbConnection.Open();
+
+                    return dbConnection.Query<WebServicesApiNetCor.Models.TomaFisicaDet>(selectQuery);
+                }
+                catch (Exception ex)
+                {
+                    log.Error(ex.Message);
+                    return null;
+                }
+            }
+        }
+
+        public async Task<IEnumerable<WebServicesApiNetCor.Models.TomaFisicaDet>> GetTotal(int numeroPagina)
+        {
+            using (IDbConnection dbConnection = Connection)
+            {
+
+                ILog log = LogManager.GetLogger(Startup.repository.Name, typeof(Startup));
+                try
+                {
+
+                    string selectQuery = String.Format("EXECUTE  [dbo].[ApiBuscarTomaFisicaTotal] '{0}'", numeroPagina);
+
+                    dbConnection.Open();
+
+                    return dbConnection.Query<WebServicesApiNetCor.Models.TomaFisicaDet>(selectQuery);
+                }
+                catch (Exception ex)
+                {
+                    log.Error(ex.Message);
+                    return null;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace WebServicesApiNetCor.Models
+{
+    public class Generico
+    {
+        public Int32 Existe { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace WebServicesApiNetCor.Models
+{
+    public class Test
+    {
+        public string Nombre { get; set; }
+    }
+}

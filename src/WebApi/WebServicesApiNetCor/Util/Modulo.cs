@@ -1,0 +1,7 @@
+namespace WebServicesApiNetCor.Util
+{
+    public static class Modulo
+    {
+        public static string connectionString = "";
+    }
+}
