@@ -166,7 +166,7 @@ namespace SqlServerStandIn
                 if (nombre == "sp_executesql")
                     Ejecutar((string)posicionales[0], parametros, w, fin);
                 else
-                    Llamar(nombre, parametros, w, fin);
+                    Llamar(Buscar(nombre), parametros, w, fin);
             }
             catch (Exception ex)
             {
@@ -239,7 +239,7 @@ namespace SqlServerStandIn
                         : v.Equals("NULL", StringComparison.OrdinalIgnoreCase) ? null
                         : (object)v;
                 }
-                Llamar(exec.Groups[1].Value, argumentos, w, fin);
+                Llamar(procedimiento, argumentos, w, fin);
             }
             else
             {
@@ -260,9 +260,8 @@ namespace SqlServerStandIn
         }
 
         // Los argumentos se convierten al tipo declarado del parametro
-        static void Llamar(string nombre, Dictionary<string, object> argumentos, BinaryWriter w, byte fin)
+        static void Llamar(Procedimiento procedimiento, Dictionary<string, object> argumentos, BinaryWriter w, byte fin)
         {
-            Procedimiento procedimiento = Buscar(nombre);
             var parametros = new Dictionary<string, object>();
             foreach (var (parametro, tipo) in procedimiento.Parametros)
             {
@@ -283,7 +282,8 @@ namespace SqlServerStandIn
             sql = Regex.Replace(sql, @"\bGETDATE\s*\(\s*\)", "datetime('now', 'localtime')", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\b(DECIMAL|NUMERIC|MONEY)\b(\s*\(\s*\d+\s*(,\s*\d+\s*)?\))?", "REAL", RegexOptions.IgnoreCase);
             // TOP n pasa a LIMIT n al final de su propio SELECT (el parentesis que lo cierra, un ; o el fin)
-            for (Match top = Regex.Match(sql, @"\bTOP\s+(\d+)\s+", RegexOptions.IgnoreCase); top.Success; top = Regex.Match(sql, @"\bTOP\s+(\d+)\s+", RegexOptions.IgnoreCase))
+            var topN = new Regex(@"\bTOP\s+(\d+)\s+", RegexOptions.IgnoreCase);
+            for (Match top = topN.Match(sql); top.Success; top = topN.Match(sql))
             {
                 sql = sql.Remove(top.Index, top.Length);
                 int fin = top.Index;
