@@ -134,7 +134,9 @@ namespace WebServicesApiNetCor
 
             catch (Exception ex)
             {
-                log.Info("Hubo el siguiente error:" + ex.Message);
+                log.Error("Hubo el siguiente error:" + ex.Message);
+                app.UseHttpsRedirection();
+                app.UseMvc();
             }
 
         }
