@@ -14,17 +14,17 @@ namespace WebServicesPrecios.Controllers
     public class TasaController : ControllerBase
     {
 
-        private readonly TasaRepository impuestoRepository;
+        private readonly TasaRepository tasaRepository;
 
         public TasaController()
         {
-            impuestoRepository = new TasaRepository();
+            tasaRepository = new TasaRepository();
         }
 
         [HttpGet]
         public async Task<IEnumerable<WebServicesApiNetCor.Models.Articulo>> Get()
         {
-            var result = await impuestoRepository.Get();
+            var result = await tasaRepository.Get();
             return result;
         }
 

@@ -14,11 +14,11 @@ namespace WebServicesApiNetCor.Controllers
     public class SucursalesController : ControllerBase
     {
 
-        private readonly SucursalesRepository testRepository;
+        private readonly SucursalesRepository sucursalesRepository;
 
         public SucursalesController()
         {
-            testRepository = new SucursalesRepository();
+            sucursalesRepository = new SucursalesRepository();
         }
 
         [HttpGet]
@@ -30,7 +30,7 @@ namespace WebServicesApiNetCor.Controllers
             try
             {
 
-                var resultExistParameters = await testRepository.GetExistParameters();
+                var resultExistParameters = await sucursalesRepository.GetExistParameters();
                 var existeParameters = resultExistParameters;
                 int existe = 0;
                 foreach (var r in existeParameters)
@@ -40,7 +40,7 @@ namespace WebServicesApiNetCor.Controllers
 
                 if (existe > 0)
                 {
-                    var result = await testRepository.Get();
+                    var result = await sucursalesRepository.Get();
                     return result;
                 }
                 else

@@ -27,8 +27,8 @@ namespace WebServicesApiNetCor.Controllers
      
             try
             {
-               IEnumerable<Valores> clientes = await valoresRepository.Get();
-               return clientes ;
+               IEnumerable<Valores> valores = await valoresRepository.Get();
+               return valores ;
                
             }
             catch (System.Exception ex)
