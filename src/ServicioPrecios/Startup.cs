@@ -99,13 +99,13 @@ namespace WebServicesApiNetCor
                     app.UseHsts();
                 }
 
-                var att = (AssemblyTitleAttribute)Assembly.GetEntryAssembly()
-                                             .GetCustomAttribute(typeof(AssemblyTitleAttribute));
+                var att = Assembly.GetEntryAssembly()
+                                             .GetCustomAttribute<AssemblyTitleAttribute>();
 
                 log.Info("APP: " + att.Title);
 
-                var ver = (AssemblyFileVersionAttribute)Assembly.GetEntryAssembly()
-                                           .GetCustomAttribute(typeof(AssemblyFileVersionAttribute));
+                var ver = Assembly.GetEntryAssembly()
+                                           .GetCustomAttribute<AssemblyFileVersionAttribute>();
                 string version = ver.Version;
                 log.Info("VERSION: " + version);
 
@@ -113,10 +113,8 @@ namespace WebServicesApiNetCor
 
                 log.Info("SISTEMA OPERATIVO: " + osVersion);
 
-                IPHostEntry Host = default(IPHostEntry);
-                string Hostname = null;
-                Hostname = System.Net.Dns.GetHostName();
-                Host = System.Net.Dns.GetHostEntry(Hostname);
+                string Hostname = System.Net.Dns.GetHostName();
+                IPHostEntry Host = System.Net.Dns.GetHostEntry(Hostname);
                 foreach (IPAddress IP in Host.AddressList)
                 {
                     if (IP.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)

@@ -31,9 +31,8 @@ namespace WebServicesApiNetCor.Controllers
             {
 
                 var resultExistParameters = await sucursalesRepository.GetExistParameters();
-                var existeParameters = resultExistParameters;
                 int existe = 0;
-                foreach (var r in existeParameters)
+                foreach (var r in resultExistParameters)
                 {
                     existe = r.Existe;
                 }

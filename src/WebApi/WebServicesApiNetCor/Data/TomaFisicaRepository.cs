@@ -37,9 +37,7 @@ namespace WebServicesApiNetCor.Data
                 ILog log = LogManager.GetLogger(Startup.repository.Name, typeof(Startup));
                 try
                 {
-                    string selectQuery = "";
-
-                    selectQuery = String.Format("EXECUTE  [dbo].[ApiBuscarTomaFisicaMae] ");
+                    string selectQuery = String.Format("EXECUTE  [dbo].[ApiBuscarTomaFisicaMae] ");
                     
                     
                     
@@ -65,14 +63,12 @@ namespace WebServicesApiNetCor.Data
                 ILog log = LogManager.GetLogger(Startup.repository.Name, typeof(Startup));
                 try
                 {
-                    string selectQuery = "";
-
                     // Obtener detalle Request
 
              
                   
 
-                    selectQuery = String.Format("EXECUTE  [dbo].ApiBuscarTomaFisicaPost {0}, @CodigoBarra", numeroPagina);
+                    string selectQuery = String.Format("EXECUTE  [dbo].ApiBuscarTomaFisicaPost {0}, @CodigoBarra", numeroPagina);
                     
                     
                     
